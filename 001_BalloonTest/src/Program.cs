@@ -7,10 +7,6 @@ namespace BalloonTest
 {
     class Program
     {
-        /// <summary>
-        /// The NotifyIcon is never disposed or hidden, so on exit the tray icon may linger until
-        /// the tray refreshes.
-        /// </summary>
         static void Main(string[] args)
         {
             Console.WriteLine("Balloon Notification Test v0.01 by sample_author");
@@ -33,6 +29,7 @@ namespace BalloonTest
             // Keeps the process alive one more second after the message, so the console output
             // stays visible before exit.
             Thread.Sleep(1000);
+            n.Dispose();
         }
     }
 }

@@ -34,7 +34,7 @@ namespace ConsoleApplication2
             {
                 // Binding port 11001 throws if another copy already holds it, so a second instance
                 // prints the exception and exits with -1.
-                new UdpClient(11001);//これは意図的にポートバインドし、プロセスの二重起動防止としてソケットを例外で落とさせている。
+                new UdpClient { ExclusiveAddressUse = true }.Client.Bind(new IPEndPoint(IPAddress.Any, 11001));//これは意図的にポートバインドし、プロセスの二重起動防止としてソケットを例外で落とさせている。
                 new IPEndPoint(IPAddress.Loopback, 11001);
             }
             catch(Exception e)
