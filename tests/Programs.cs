@@ -19,13 +19,17 @@ namespace Tests
             {
                 RedirectStandardInput = true,
                 RedirectStandardOutput = true,
+                RedirectStandardError = true,
                 UseShellExecute = false
             };
             if (notificationDir != null)
             {
                 info.Environment["NOTIFICATION_DIR"] = notificationDir;
             }
-            return Process.Start(info);
+            Process p = Process.Start(info);
+            // What mono writes to stderr is drained and dropped; the tests read stdout and the exit code.
+            p.BeginErrorReadLine();
+            return p;
         }
 
         // Waits for the program to exit, ending it after 10 s, and gives what it printed.
