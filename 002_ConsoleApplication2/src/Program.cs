@@ -17,6 +17,7 @@ namespace ConsoleApplication2
         private static List<uint> notificationIds = new List<uint>();
         private static Dictionary<uint, int> notificationIdsTimeout = new Dictionary<uint, int>();
         private static Socket s;
+        private static UdpClient guard;
 
         static int Main(string[] args)
         {
@@ -33,8 +34,10 @@ namespace ConsoleApplication2
             try
             {
                 // Binding port 11001 throws if another copy already holds it, so a second instance
-                // prints the exception and exits with -1.
-                new UdpClient { ExclusiveAddressUse = true }.Client.Bind(new IPEndPoint(IPAddress.Any, 11001));//これは意図的にポートバインドし、プロセスの二重起動防止としてソケットを例外で落とさせている。
+                // prints the exception and exits with -1. The field keeps the socket from being
+                // collected, which would free the port while this copy runs.
+                guard = new UdpClient { ExclusiveAddressUse = true };
+                guard.Client.Bind(new IPEndPoint(IPAddress.Any, 11001));//これは意図的にポートバインドし、プロセスの二重起動防止としてソケットを例外で落とさせている。
                 new IPEndPoint(IPAddress.Loopback, 11001);
             }
             catch(Exception e)
