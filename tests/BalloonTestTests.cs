@@ -11,7 +11,7 @@ namespace Tests
         [Fact]
         public void ShowsTheBalloonAndExitsCleanly()
         {
-            using Process p = Programs.Start("001_BalloonTest/bin/Debug/net48/BalloonTest.exe");
+            using Process p = Programs.Start("BalloonTest/bin/Debug/net48/BalloonTest.exe");
             // The balloon's window is looked for on the display while the program waits.
             bool shown = false;
             while (!shown && !p.HasExited)

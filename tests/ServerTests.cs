@@ -13,7 +13,7 @@ namespace Tests
     // One class, so that these tests never run at the same time: they share ports 11000 and 11001.
     public class ServerTests
     {
-        const string Exe = "002_ConsoleApplication2/bin/Debug/net48/ConsoleApplication2.exe";
+        const string Exe = "ConsoleApplication2/bin/Debug/net48/ConsoleApplication2.exe";
 
         static string NewFolder()
         {
