@@ -38,7 +38,6 @@ namespace ConsoleApplication2
                 // collected, which would free the port while this copy runs.
                 guard = new UdpClient { ExclusiveAddressUse = true };
                 guard.Client.Bind(new IPEndPoint(IPAddress.Any, 11001));//これは意図的にポートバインドし、プロセスの二重起動防止としてソケットを例外で落とさせている。
-                new IPEndPoint(IPAddress.Loopback, 11001);
             }
             catch(Exception e)
             {
