@@ -135,14 +135,14 @@ namespace ConsoleApplication2
                 // Any "$" in the title or body becomes a full-width "＄", so the only ASCII "$" in
                 // the message is the title/body separator. A null title is sent as empty, e.g. a
                 // body-only toast gives "$Body".
-                string atai1 = (text ?? "").Replace("$", "＄");
+                string title = (text ?? "").Replace("$", "＄");
                 subtext = subtext.Replace("$", "＄");
                 // Format is title + "$" + body, with body lines joined by "\n". A lone "$" is the
                 // keep-alive, so a toast with an empty title and empty body sends the same bytes
                 // as a keep-alive.
-                string atai2 = atai1 + "$" + subtext;
+                string message = title + "$" + subtext;
 
-                byte[] sendBytes = Encoding.UTF8.GetBytes(atai2);
+                byte[] sendBytes = Encoding.UTF8.GetBytes(message);
                 IPEndPoint ep = new IPEndPoint(IPAddress.Loopback, 11000);
                 s.SendTo(sendBytes, ep);
             }
