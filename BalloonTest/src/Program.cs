@@ -24,7 +24,7 @@ namespace BalloonTest
             n.ShowBalloonTip(3000);
 
             //3秒待つ(ボタンが押されることがないので、見てる間は処理を停止しておく)
-            System.Threading.Thread.Sleep(3000);
+            Thread.Sleep(3000);
             Console.WriteLine("Done!");
             // Keeps the process alive one more second after the message, so the console output
             // stays visible before exit.
